@@ -1,0 +1,46 @@
+using UnityEngine;
+
+public class PlayerName : MonoBehaviour
+{
+    private Transform player;
+
+    void Awake()
+    {
+        // The label shows the owner's NickName, taken from the parent controller's view.
+        GetComponent<TextMesh>().text = GetComponentInParent<PlayerController>().PV.Owner.NickName;
+
+        // Any error while finding the local player's controller, such as one not yet spawned,
+        // removes the label.
+        try
+        {
+            foreach(PlayerManager playerManager in RoomManager.Instance.playerManagers)
+            {
+                if (playerManager.playerController.PV.IsMine)
+                {
+                    this.player = playerManager.playerController.gameObject.transform;
+                }
+            }
+        }
+        catch
+        {
+            Destroy(gameObject);
+        }
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (!GetComponentInParent<PlayerController>().PV.IsMine)
+        {
+            transform.LookAt(player.position, Vector3.up);
+            // LookAt points the text's forward at the viewer, so it is turned 180 degrees to read
+            // correctly.
+            transform.Rotate(new Vector3(0, 180, 0));
+        }
+        else
+        {
+            // The local player never sees their own name label.
+            Destroy(this.gameObject);
+        }
+    }
+}
