@@ -116,15 +116,16 @@ public abstract class Enemy : MonoBehaviour, IDamageable
     }
 
     /// <summary>
-    /// Enemies are removed from the spawner list before destruction, so SetSpawner must have been
-    /// called first.
+    /// Enemies are removed from their spawner's list before destruction; a network copy has no
+    /// spawner here.
     /// </summary>
     public void TakeDamage(DamageSource source, float damage)
     {
         health -= damage;
         if (health <= 0f)
         {
-            spawner.spawnedEnemies.Remove(this);
+            if (spawner)
+                spawner.spawnedEnemies.Remove(this);
             Destroy(gameObject);
         }
     }

@@ -197,11 +197,12 @@ public class PlayerController : MonoBehaviour, IDamageable
             return;
         }
 
-        RPC_TakeDamage(source, damage);
+        // PUN carries no DamageSource, so the owner rebuilds it from the death message.
+        PV.RPC(nameof(RPC_TakeDamage), RpcTarget.All, source.deathMessage, damage);
     }
 
     [PunRPC]
-    void RPC_TakeDamage(DamageSource source, float damage)
+    void RPC_TakeDamage(string deathMessage, float damage)
     {
         // Only the owning client subtracts health and triggers death.
         if (!PV.IsMine)
@@ -211,7 +212,7 @@ public class PlayerController : MonoBehaviour, IDamageable
 
         if(currentHealth <= 0)
         {
-            this.Die(source);
+            this.Die(DamageSource.CustomMessage(deathMessage));
         }
     }
 

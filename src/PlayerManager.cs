@@ -13,6 +13,7 @@ public class PlayerManager : MonoBehaviour
     void Awake()
     {
         PV = GetComponent<PhotonView>();
+        player = PV.Owner;
     }
 
     void Start()
