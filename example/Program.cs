@@ -2,6 +2,7 @@
 // prefabs from the game's own classes, loads scene 0, runs 50 frames a second of real time and turns each
 // line of standard input into the player's input, taking the next once the last is done (README lists the
 // commands). End of input quits.
+using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,7 +32,7 @@ static class Program
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {
-            for (string line; (line = System.Console.ReadLine()) != null;)
+            for (string line; (line = Console.ReadLine()) != null;)
                 lines.Add(line);
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
@@ -66,7 +67,7 @@ static class Program
                 var field = Shown<TMP_InputField>().FirstOrDefault(f => f.name == parts[0]);
                 if (field == null)
                 {
-                    System.Console.WriteLine("no field " + parts[0]);
+                    Console.WriteLine("no field " + parts[0]);
                     break;
                 }
                 field.text = parts.Length > 1 ? parts[1] : "";
@@ -75,19 +76,19 @@ static class Program
             case "click":
                 var button = Shown<Button>().FirstOrDefault(b => b.name == rest || Label(b) == rest);
                 if (button == null)
-                    System.Console.WriteLine("no button " + rest);
+                    Console.WriteLine("no button " + rest);
                 else
                     button.onClick.Invoke();
                 break;
             case "key":
-                Input.SetKey(System.Enum.Parse<KeyCode>(rest), true);
+                Input.SetKey(Enum.Parse<KeyCode>(rest), true);
                 yield return null;
-                Input.SetKey(System.Enum.Parse<KeyCode>(rest), false);
+                Input.SetKey(Enum.Parse<KeyCode>(rest), false);
                 yield return null;
                 break;
             case "hold":
             case "release":
-                Input.SetKey(System.Enum.Parse<KeyCode>(rest), words[0] == "hold");
+                Input.SetKey(Enum.Parse<KeyCode>(rest), words[0] == "hold");
                 break;
             case "mouse":
                 var move = rest.Split(' ').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
@@ -105,18 +106,18 @@ static class Program
                 {
                     if (!timed && Time.time - start > 30)
                     {
-                        System.Console.WriteLine("wait timed out: " + rest);
+                        Console.WriteLine("wait timed out: " + rest);
                         break;
                     }
                     yield return null;
                 }
                 break;
             case "show":
-                System.Console.WriteLine($"screen at {Time.time:F2} s");
-                System.Console.WriteLine(ScreenText());
+                Console.WriteLine($"screen at {Time.time:F2} s");
+                Console.WriteLine(ScreenText());
                 break;
             default:
-                System.Console.WriteLine("unknown command: " + line);
+                Console.WriteLine("unknown command: " + line);
                 break;
         }
     }
@@ -125,7 +126,6 @@ static class Program
     static IEnumerable<T> Shown<T>() => Engine.Roots.SelectMany(Tree).Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>());
     static string Label(Button button) => button.GetComponentInChildren<Text>()?.text ?? button.name;
 
-    /// <summary>What the player sees: open menus, texts, fields, labels, buttons, IMGUI, cursor, and the world's objects.</summary>
     static string ScreenText()
     {
         var screen = new StringBuilder();
@@ -184,7 +184,7 @@ static class Program
         return prefab;
     }
 
-    static void Prefabs()
+    internal static void Prefabs()
     {
         roomListItem = new GameObject("RoomListItem");
         var item = roomListItem.AddComponent<RoomListItem>();

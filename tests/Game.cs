@@ -25,7 +25,6 @@ sealed class Game : IDisposable
         process.BeginOutputReadLine();
     }
 
-    /// <summary>A port of its own for a test's server.</summary>
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -70,7 +69,6 @@ sealed class Game : IDisposable
         return screen.ToString();
     }
 
-    /// <summary>Connects, names the player and creates the room.</summary>
     public Game Host(string room = "R1")
     {
         Expect("Joined Lobby");
@@ -79,7 +77,6 @@ sealed class Game : IDisposable
         return this;
     }
 
-    /// <summary>Connects, names the player and joins the room from the list.</summary>
     public Game Join(string room = "R1")
     {
         Expect("Joined Lobby");

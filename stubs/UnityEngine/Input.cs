@@ -13,7 +13,6 @@ public static class Input
     static readonly HashSet<KeyCode> held = new(), before = new HashSet<KeyCode>();
     static float mouseX, mouseY;
 
-    /// <summary>Characters typed this frame.</summary>
     public static string inputString { get; private set; } = "";
 
     /// <summary>Host side: the state of a key or mouse button from this frame on.</summary>

@@ -8,14 +8,12 @@ namespace UnityEngine;
 public abstract class Collider : Component
 {
     public bool isTrigger;
-    public Vector3 center;
 
-    internal Vector3 Center => transform.position + transform.rotation * center;
+    internal Vector3 Center => transform.position;
     internal Rigidbody Body => GetComponentInParent<Rigidbody>();
     internal virtual float Radius => 0f;
     internal virtual Vector3[] Cores => new[] { Center };
 
-    /// <summary>The point of the collider nearest to the given one; the point itself when inside.</summary>
     public abstract Vector3 ClosestPoint(Vector3 position);
 
     internal float Distance(Vector3 position) => (position - ClosestPoint(position)).magnitude;
