@@ -247,7 +247,7 @@ static class Program
         prefab.AddComponent<NavMeshAgent>().speed = 3;
         var enemy = prefab.AddComponent<T>();
         enemy.Name = name;
-        enemy.walkPointRange = 3;
+        enemy.walkPointRange = 2;
         enemy.timeBetweenAttacks = 2;
         enemy.sightRange = sightRange;
         enemy.attackRange = attackRange;

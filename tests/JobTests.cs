@@ -117,7 +117,7 @@ public class JobTests
     public void Shoots_enemies_until_out_of_ammo()
     {
         using var game = new Game(port).Host().Start();
-        string zombie = AimAtZombie(game.Send("wait 1", "hold W", "wait 1.5", "release W", "wait 0.5"));
+        string zombie = AimAtZombie(game.Send("wait 1", "hold W", "wait 1.7", "release W", "wait 0.5"));
         var shot = game.Send("key Mouse0").Screen();
         Assert.DoesNotContain(zombie, shot);
         Assert.Contains("object: GunFirePartical(Clone)", shot);
@@ -179,7 +179,7 @@ public class JobTests
         var first = game.Screen("Zombie(Clone)");
         Assert.NotEqual(Objects(first, "Zombie")[0], Objects(game.Send("wait 2").Screen(), "Zombie")[0]);
         game.Send("hold W", "wait 1.8", "release W").Screen("gui: Alice was killed by Zombie.");
-        game.Send("wait 1", "hold S", "wait 1.4", "release S").Screen("object: TestProjectile(Clone)");
+        game.Send("wait 1", "hold S", "wait 1.8", "release S").Screen("object: TestProjectile(Clone)");
         game.Screen("gui: Alice was killed by Archer.");
     }
 

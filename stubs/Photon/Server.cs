@@ -57,12 +57,12 @@ internal class Server
         public BinaryWriter writer;
         public string nickName, userId;
         public int actor;
-        public Room room;
+        public ServerRoom room;
         public bool inLobby;
         public HashSet<string> listed = new();
     }
 
-    class Room
+    class ServerRoom
     {
         public string name;
         public int maxPlayers, nextActor = 1, master, level = -1;
@@ -70,7 +70,7 @@ internal class Server
         public List<string[]> objects = new();
     }
 
-    readonly Dictionary<string, Room> rooms = new();
+    readonly Dictionary<string, ServerRoom> rooms = new();
     readonly List<Client> clients = new();
 
     public static void Start(IPEndPoint endPoint)
@@ -125,7 +125,7 @@ internal class Server
                 if (rooms.ContainsKey(message[1]))
                     Send(client, "createfail", "32766", $"A room named {message[1]} already exists");
                 else
-                    Join(client, rooms[message[1]] = new Room { name = message[1], maxPlayers = int.Parse(message[4]) }, message);
+                    Join(client, rooms[message[1]] = new ServerRoom { name = message[1], maxPlayers = int.Parse(message[4]) }, message);
                 break;
             case "join":
                 if (!rooms.TryGetValue(message[1], out room))
@@ -157,7 +157,7 @@ internal class Server
         }
     }
 
-    void Join(Client client, Room room, string[] message)
+    void Join(Client client, ServerRoom room, string[] message)
     {
         client.room = room;
         client.actor = room.nextActor++;
