@@ -66,7 +66,7 @@ namespace UnityEngine.UI
 
     public class Button : Component
     {
-        public UnityEvent onClick = new UnityEvent();
+        public UnityEvent onClick = new();
     }
 }
 
@@ -80,7 +80,7 @@ namespace TMPro
     public class TMP_InputField : UnityEngine.Component
     {
         public string text = "";
-        public UnityEngine.Events.UnityEvent onEndEdit = new UnityEngine.Events.UnityEvent();
+        public UnityEvent onEndEdit = new();
     }
 }
 
