@@ -10,7 +10,7 @@ public enum KeyCode { None, A, D, S, T, W, Space, Return, Escape, LeftShift, F11
 
 public static class Input
 {
-    static readonly HashSet<KeyCode> held = new(), before = new HashSet<KeyCode>();
+    static readonly HashSet<KeyCode> held = new(), before = new();
     static float mouseX, mouseY;
 
     public static string inputString { get; private set; } = "";

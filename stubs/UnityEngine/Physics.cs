@@ -11,6 +11,7 @@ public abstract class Collider : Component
 
     internal Vector3 Center => transform.position;
     internal Rigidbody Body => GetComponentInParent<Rigidbody>();
+    internal Transform BodyTransform => (Body ?? (Component)this).transform;
     internal virtual float Radius => 0f;
     internal virtual Vector3[] Cores => new[] { Center };
 
@@ -89,7 +90,7 @@ public struct RaycastHit
 public class Collision
 {
     public Collider collider { get; internal set; }
-    public Transform transform => (collider.Body ?? (Component)collider).transform;
+    public Transform transform => collider.BodyTransform;
 }
 
 public static class Physics
@@ -119,7 +120,7 @@ public static class Physics
                 float distance = collider.Distance(origin + direction * along);
                 if (distance < 1e-3f)
                 {
-                    hitInfo = new RaycastHit { point = origin + direction * along, distance = along, transform = (collider.Body ?? (Component)collider).transform };
+                    hitInfo = new RaycastHit { point = origin + direction * along, distance = along, transform = collider.BodyTransform };
                     break;
                 }
                 along += distance;
