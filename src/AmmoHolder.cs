@@ -61,12 +61,14 @@ public class AmmoHolder
     }
     public void Set(AmmoTypes type, int amount)
     {
+        UpdateDict();
         dict[type] = amount;
         UpdateInspectorVaribles();
     }
     public void Add(AmmoTypes type, int amount)
     {
-        // Add, Remove and Set rely on the dict state left by the last Get or UpdateDict call.
+        // Add, Remove and Set refresh the dict from the fields first, as Get does.
+        UpdateDict();
         dict[type] += amount;
         UpdateInspectorVaribles();
     }
@@ -74,6 +76,7 @@ public class AmmoHolder
     public void Remove(AmmoTypes type, int amount)
     {
         // No lower bound is enforced here; Gun calls HasAmmo first.
+        UpdateDict();
         dict[type] -= amount;
         UpdateInspectorVaribles();
     }

@@ -146,14 +146,14 @@ public class PlayerController : MonoBehaviour, IDamageable
 
         float dashVelocity = PlayerData.dashDistance;
 
-        // With distance 15 and step 1, the dash lasts 15 frames, moving 1 unit each frame whatever
-        // the frame rate.
+        // With distance 15 and step 1, the dash lasts 15 physics steps, moving 1 unit each step
+        // whatever the frame rate.
         while (dashVelocity > 0)
         {
             dashVelocity -= PlayerData.dashSpeed;
             globalMoveAmount = dashDirection * PlayerData.dashSpeed;
 
-            yield return new WaitForEndOfFrame();
+            yield return new WaitForFixedUpdate();
         }
 
         globalMoveAmount = Vector3.zero;

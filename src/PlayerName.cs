@@ -1,23 +1,24 @@
+using Photon.Pun;
 using UnityEngine;
 
 public class PlayerName : MonoBehaviour
 {
-    private Transform player;
+    private PlayerManager player;
 
     void Awake()
     {
         // The label shows the owner's NickName, taken from the parent controller's view.
         GetComponent<TextMesh>().text = GetComponentInParent<PlayerController>().PV.Owner.NickName;
 
-        // Any error while finding the local player's controller, such as one not yet spawned,
-        // removes the label.
+        // The local PlayerManager is kept, since its controller is replaced at each respawn; any
+        // error while finding it removes the label.
         try
         {
             foreach(PlayerManager playerManager in RoomManager.Instance.playerManagers)
             {
-                if (playerManager.playerController.PV.IsMine)
+                if (playerManager.player == PhotonNetwork.LocalPlayer)
                 {
-                    this.player = playerManager.playerController.gameObject.transform;
+                    this.player = playerManager;
                 }
             }
         }
@@ -32,7 +33,7 @@ public class PlayerName : MonoBehaviour
     {
         if (!GetComponentInParent<PlayerController>().PV.IsMine)
         {
-            transform.LookAt(player.position, Vector3.up);
+            transform.LookAt(player.playerController.transform.position, Vector3.up);
             // LookAt points the text's forward at the viewer, so it is turned 180 degrees to read
             // correctly.
             transform.Rotate(new Vector3(0, 180, 0));

@@ -33,12 +33,12 @@ public class Spawner : MonoBehaviour
     {
         while (true)
         {
-            if (on && (spawnedEnemies.Count < max))
+            if (on && PhotonNetwork.IsMasterClient && (spawnedEnemies.Count < max))
             {
                 // Random offset on X and Z within a square of half-width radius; Y stays at the
                 // spawner's height.
                 Vector3 position = new Vector3(Random.Range(-radius, radius), 0, Random.Range(-radius, radius));
-                // Spawned over the network, so every running spawner adds enemies for all clients.
+                // Only the master client spawns; the network hands each enemy on to the other clients.
                 var go = PhotonNetwork.Instantiate(PrefabManager.GetEnemyPrefab(prefab), position + transform.position, Quaternion.identity);
                 var enemy = go.GetComponent<Enemy>();
                 // The enemy gets a link back to this spawner, which owns the count kept in

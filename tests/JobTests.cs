@@ -166,8 +166,9 @@ public class JobTests
     [Fact]
     public void Spawners_keep_their_maximum()
     {
-        using var game = new Game(port).Host().Start();
-        var screen = game.Send("wait 4").Screen();
+        using var game = new Game(port).Host();
+        using var bob = new Game(port, "Bob").Join();
+        var screen = game.Start().Send("wait 4").Screen();
         Assert.Equal(2, Game.Count(screen, "object: Zombie(Clone)"));
         Assert.Equal(2, Game.Count(screen, "object: Archer(Clone)"));
     }

@@ -46,6 +46,9 @@ public class RulesTests
         ammo.Add(AmmoTypes.ShotgunAmmo, 4);
         ammo.Set(AmmoTypes.ChaingunAmmo, 7);
         Assert.Equal((1, 4, 7), (ammo.ARAmmo, ammo.ShotgunAmmo, ammo.Get(AmmoTypes.ChaingunAmmo)));
+        var fresh = new AmmoHolder { PRAmmo = 1 };
+        fresh.Add(AmmoTypes.PRAmmo, 2);
+        Assert.Equal(3, fresh.PRAmmo);
     }
 
     [Fact]

@@ -170,6 +170,8 @@ public class ScriptableObject : Object
 
 public sealed class WaitForEndOfFrame { }
 
+public sealed class WaitForFixedUpdate { }
+
 public sealed class WaitForSecondsRealtime
 {
     internal readonly float seconds;
