@@ -23,6 +23,8 @@ public class Launcher : MonoBehaviourPunCallbacks
     [Space]
     [SerializeField] Transform RoomListContent;
     [SerializeField] GameObject RoomListItemPrefab;
+    // Listed rooms by name, kept across updates, since an update carries only the rooms that changed.
+    Dictionary<string, RoomInfo> listedRooms = new Dictionary<string, RoomInfo>();
 
     [Space]
     [SerializeField] Transform PlayerListContent;
@@ -67,6 +69,8 @@ public class Launcher : MonoBehaviourPunCallbacks
     public override void OnJoinedLobby()
     {
         Debug.Log("Joined Lobby");
+        // The first update after joining the lobby holds every room.
+        listedRooms.Clear();
         MenuManager.Instance.SetMainScreen("Title Screen");
     }
 
@@ -79,19 +83,27 @@ public class Launcher : MonoBehaviourPunCallbacks
         // Remove existing rooms
         foreach (Transform trans in RoomListContent)
         {
-            // Every entry is rebuilt from roomList, so only rooms in the latest update stay
-            // listed.
+            // Every entry is rebuilt from the kept rooms, updated with roomList.
             Destroy(trans.gameObject);
         }
 
-        // Create new room listing
         foreach (RoomInfo room in roomList)
         {
-            // Closed, hidden or removed rooms arrive with this flag and are skipped.
+            // Closed, hidden or removed rooms arrive with this flag and leave the list.
             if (!room.RemovedFromList)
             {
-                Instantiate(RoomListItemPrefab, RoomListContent).GetComponent<RoomListItem>().SetUp(room);
+                listedRooms[room.Name] = room;
             }
+            else
+            {
+                listedRooms.Remove(room.Name);
+            }
+        }
+
+        // Create new room listing
+        foreach (RoomInfo room in listedRooms.Values)
+        {
+            Instantiate(RoomListItemPrefab, RoomListContent).GetComponent<RoomListItem>().SetUp(room);
         }
     }
 

@@ -57,8 +57,10 @@ public class JobTests
     {
         using var alice = new Game(port).Host();
         using var bob = new Game(port, "Bob");
-        bob.Expect("Joined Lobby");
-        bob.Send("wait button: R1", "click R1").Screen("text: Failed to join room: Invalid Username");
+        bob.Screen("button: R1");
+        using var carol = new Game(port, "Carol").Host("R2");
+        Assert.Contains("button: R1", bob.Screen("button: R2"));
+        bob.Send("click R1").Screen("text: Failed to join room: Invalid Username");
         bob.Send("click Back", "type Username Bob", "click R1").Screen("text: R1\ntext: 2/0\ntext: Alice\ntext: Bob\nbutton: Leave Room");
     }
 

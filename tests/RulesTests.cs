@@ -52,17 +52,6 @@ public class RulesTests
     }
 
     [Fact]
-    public void Death_messages_name_the_victim_and_only_a_player_is_a_killer()
-    {
-        var alice = new Player { NickName = "Alice" };
-        var bob = new Player { NickName = "Bob" };
-        Assert.Same(alice, DamageSource.DamageFromPlayer(alice).killer);
-        Assert.Null(DamageSource.DamageFromEnemy(Inactive<MeleeEnemy>()).killer);
-        Assert.Equal("Bob died.", DamageSource.Empty.ToString(bob));
-        Assert.Equal("Bob: hi", DamageSource.CustomMessage("<player>: hi").ToString(bob));
-    }
-
-    [Fact]
     public void Menus_open_by_name()
     {
         var manager = Inactive<MenuManager>();

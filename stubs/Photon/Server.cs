@@ -118,6 +118,7 @@ internal class Server
         {
             case "lobby":
                 client.inLobby = true;
+                client.listed.Clear();
                 Send(client, "lobby");
                 List(client);
                 break;
@@ -206,13 +207,13 @@ internal class Server
             List(client);
     }
 
-    /// <summary>Every room, then those gone since this client's last list, marked removed.</summary>
+    /// <summary>The rooms new since this client's last list (every room after "lobby"), then those gone since, marked removed.</summary>
     void List(Client client)
     {
         var message = new List<string> { "rooms" };
-        foreach (var name in rooms.Keys)
+        foreach (var name in rooms.Keys.Except(client.listed))
             message.AddRange(new[] { name, "0" });
-        foreach (var name in client.listed.Where(n => !rooms.ContainsKey(n)))
+        foreach (var name in client.listed.Except(rooms.Keys))
             message.AddRange(new[] { name, "1" });
         client.listed = new HashSet<string>(rooms.Keys);
         Send(client, message.ToArray());

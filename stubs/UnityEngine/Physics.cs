@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: plain physics (colliders, queries, a rigidbody that falls and rests, contacts) and the nav agent.
+// Stand-in for the Unity engine: plain physics (colliders, queries, a rigidbody that falls and rests, contacts).
 using System;
 using System.Collections.Generic;
 using System.Linq;
