@@ -17,10 +17,8 @@ public class Gun : MonoBehaviour
 
     public void Shoot()
     {
-        var ammo = player.ammo;
-
         // Out of ammo
-        if (!ammo.HasAmmo(gun.ammoType))
+        if (!player.ammo.HasAmmo(gun.ammoType))
         {
             Debug.Log("No More Ammo");
             return;
@@ -45,10 +43,8 @@ public class Gun : MonoBehaviour
 
         anim.SetTrigger("Shoot");
 
-        ammo.Remove(gun.ammoType, 1);
+        player.ammo.Remove(gun.ammoType, 1);
         PhotonNetwork.Instantiate(PrefabManager.GetParticalPrefab("GunFirePartical"), firePoint.position, firePoint.rotation);
-
-        player.ammo = ammo;
     }
 
     public void Fire(float accuracy, int shotNumber)

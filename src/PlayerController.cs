@@ -52,8 +52,7 @@ public class PlayerController : MonoBehaviour, IDamageable
 
         // InstantiationData[0] is the PlayerManager ViewID passed by CreateController; without it
         // this lookup fails.
-        PlayerManager playerManager = PhotonView.Find((int)PV.InstantiationData[0]).GetComponent<PlayerManager>();
-        this.playerManager = playerManager;
+        playerManager = PhotonView.Find((int)PV.InstantiationData[0]).GetComponent<PlayerManager>();
     }
 
     void Start()
