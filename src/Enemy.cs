@@ -73,19 +73,19 @@ public abstract class Enemy : MonoBehaviour, IDamageable
     /// <summary>
     /// Returns null for an empty array; ties keep the first collider found.
     /// </summary>
-    private Transform GetClosest(Collider[] enemies)
+    private Transform GetClosest(Collider[] targets)
     {
         Transform closest = null;
         var closestDistance = Mathf.Infinity;
         var position = transform.position;
 
-        foreach (var enemy in enemies)
+        foreach (var target in targets)
         {
-            var distance = Vector3.Distance(enemy.transform.position, position);
+            var distance = Vector3.Distance(target.transform.position, position);
 
             if (distance < closestDistance)
             {
-                closest = enemy.transform;
+                closest = target.transform;
                 closestDistance = distance;
             }
         }

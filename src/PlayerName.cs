@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class PlayerName : MonoBehaviour
 {
-    private PlayerManager player;
+    private PlayerManager localPlayerManager;
 
     void Awake()
     {
@@ -18,7 +18,7 @@ public class PlayerName : MonoBehaviour
             {
                 if (playerManager.player == PhotonNetwork.LocalPlayer)
                 {
-                    this.player = playerManager;
+                    localPlayerManager = playerManager;
                 }
             }
         }
@@ -33,7 +33,7 @@ public class PlayerName : MonoBehaviour
     {
         if (!GetComponentInParent<PlayerController>().PV.IsMine)
         {
-            transform.LookAt(player.playerController.transform.position, Vector3.up);
+            transform.LookAt(localPlayerManager.playerController.transform.position, Vector3.up);
             // LookAt points the text's forward at the viewer, so it is turned 180 degrees to read
             // correctly.
             transform.Rotate(new Vector3(0, 180, 0));
